@@ -156,9 +156,7 @@ namespace BackEndRennoLio {
                 var result = await response.Content.ReadAsStringAsync();
                 if (!string.IsNullOrEmpty(result)) {
                     JsonNode? resultJsonNode = JsonNode.Parse(result);
-                    // The string cast needs TicketMessage to be a JSON string, yet TicketMessage
-                    // is then indexed as an object, so both forms cannot hold at once.
-                    if (!string.IsNullOrEmpty((string?)resultJsonNode?["TicketMessage"])) {
+                    if (resultJsonNode?["TicketMessage"] is not null) {
                         JsonNode? ticketMessageJsonNode = resultJsonNode?["TicketMessage"];
                         // Only an empty string returns null; a missing "json" field reaches
                         // DeserializeObject as null and throws.

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -27,6 +28,22 @@ namespace BackEndRennoLio.Tests {
             using FakeBackEnd server = new("""{"TicketMessage":"card linked"}""");
             Assert.Equal("card linked", await ClientOf(server).InCardPlatform("key", "42", "ana", "4111", "moye", "company"));
             server.AssertPosted("""{"inCardPlatform":"true","clientKey":"key","clientToken":"tok","idUser":"42","userCard":"ana","binCard":"4111","moyeCard":"moye","keyCompany":"company"}""");
+        }
+
+        [Fact]
+        public async Task CardMove_ReturnsTheRowsSent() {
+            using FakeBackEnd server = new("""{"TicketMessage":{"json":"[{\"Amount\":10.5,\"Description\":\"coffee\"},{\"Amount\":-2.5,\"Description\":\"refund\"}]"}}""");
+            DataTable moves = Assert.IsType<DataTable>(await ClientOf(server).CardMove("key", "4111", "2026-12-01", "2026-12-31"));
+            Assert.Equal(2, moves.Rows.Count);
+            Assert.Equal(10.5, moves.Rows[0]["Amount"]);
+            Assert.Equal("refund", moves.Rows[1]["Description"]);
+            server.AssertPosted("""{"cardMove":"true","clientKey":"key","clientToken":"tok","binCard":"4111","startDate":"2026-12-01","endDate":"2026-12-31"}""");
+        }
+
+        [Fact]
+        public async Task CardMove_EmptyJsonReturnsNull() {
+            using FakeBackEnd server = new("""{"TicketMessage":{"json":""}}""");
+            Assert.Null(await ClientOf(server).CardMove("key", "4111", "2026-12-01", "2026-12-31"));
         }
 
         [Fact]
