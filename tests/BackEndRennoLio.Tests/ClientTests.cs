@@ -7,66 +7,7 @@ namespace BackEndRennoLio.Tests {
     public class ClientTests {
         static CLS_BackEndEvlevia ClientOf(FakeBackEnd server) => new() { Uri = server.Uri, Token = "tok" };
 
-        [Fact]
-        public async Task KeyTransaction_StoresAuthorizationCodeInToken() {
-            using FakeBackEnd server = new("""{"AuthorizationCode":"abc123"}""");
-            CLS_BackEndEvlevia client = ClientOf(server);
-            await client.KeyTransaction("key");
-            Assert.Equal("abc123", client.Token);
-            server.AssertPosted("""{"keyTrans":true,"clientKey":"key"}""");
-        }
-
-        [Fact]
-        public async Task InRegisterPlatform_ReturnsIdUserAsString() {
-            using FakeBackEnd server = new("""{"TicketMessage":"registered","idUser":42}""");
-            Assert.Equal("42", await ClientOf(server).InRegisterPlatform("key", "ana", "pass", "ana@mail.test", "custom", "company"));
-            server.AssertPosted("""{"inRegisterPlatform":"true","clientKey":"key","clientToken":"tok","userCard":"ana","passCard":"pass","emailCard":"ana@mail.test","customCamp":"custom","keyCompany":"company"}""");
-        }
-
-        [Fact]
-        public async Task InCardPlatform_ReturnsTicketMessage() {
-            using FakeBackEnd server = new("""{"TicketMessage":"card linked"}""");
-            Assert.Equal("card linked", await ClientOf(server).InCardPlatform("key", "42", "ana", "4111", "moye", "company"));
-            server.AssertPosted("""{"inCardPlatform":"true","clientKey":"key","clientToken":"tok","idUser":"42","userCard":"ana","binCard":"4111","moyeCard":"moye","keyCompany":"company"}""");
-        }
-
-        [Fact]
-        public async Task CardMove_ReturnsTheRowsSent() {
-            using FakeBackEnd server = new("""{"TicketMessage":{"json":"[{\"Amount\":10.5,\"Description\":\"coffee\"},{\"Amount\":-2.5,\"Description\":\"refund\"}]"}}""");
-            DataTable moves = Assert.IsType<DataTable>(await ClientOf(server).CardMove("key", "4111", "2026-12-01", "2026-12-31"));
-            Assert.Equal(2, moves.Rows.Count);
-            Assert.Equal(10.5, moves.Rows[0]["Amount"]);
-            Assert.Equal("refund", moves.Rows[1]["Description"]);
-            server.AssertPosted("""{"cardMove":"true","clientKey":"key","clientToken":"tok","binCard":"4111","startDate":"2026-12-01","endDate":"2026-12-31"}""");
-        }
-
-        [Fact]
-        public async Task CardMove_EmptyJsonReturnsNull() {
-            using FakeBackEnd server = new("""{"TicketMessage":{"json":""}}""");
-            Assert.Null(await ClientOf(server).CardMove("key", "4111", "2026-12-01", "2026-12-31"));
-        }
-
-        [Fact]
-        public async Task ApplyPay_ReturnsAuthCodeAsString() {
-            using FakeBackEnd server = new("""{"Date":"2026-12-14","Auth_Code":123456}""");
-            Assert.Equal("123456", await ClientOf(server).ApplyPay("key", "4111", "10.50", "coffee"));
-            server.AssertPosted("""{"applyPay":"true","clientKey":"key","clientToken":"tok","binCard":"4111","Amount":"10.50","Description":"coffee"}""");
-        }
-
-        [Fact]
-        public async Task ReversePay_ReturnsAuthCodeAsString() {
-            using FakeBackEnd server = new("""{"Date":"2026-12-14","Auth_Code":654321}""");
-            Assert.Equal("654321", await ClientOf(server).ReversePay("key", "4111", "2.50", "refund"));
-            server.AssertPosted("""{"reversePay":"true","clientKey":"key","clientToken":"tok","binCard":"4111","Amount":"2.50","Description":"refund"}""");
-        }
-
-        [Fact]
-        public async Task InCardBalance_ReturnsBalance() {
-            using FakeBackEnd server = new("""{"Date":"2026-12-14","Balance":150.25}""");
-            Assert.Equal($"{150.25m}", await ClientOf(server).InCardBalance("key", "4111"));
-            server.AssertPosted("""{"inCardBalance":"true","clientKey":"key","clientToken":"tok","binCard":"4111"}""");
-        }
-
+        /// <summary>Makes the call that the method name gives, with the arguments that the tests post.</summary>
         static async Task<object?> Call(CLS_BackEndEvlevia client, string method) {
             switch (method) {
                 case "keyTransaction": await client.KeyTransaction("key"); return null;
@@ -77,6 +18,66 @@ namespace BackEndRennoLio.Tests {
                 case "reversePay": return await client.ReversePay("key", "4111", "2.50", "refund");
                 default: return await client.InCardBalance("key", "4111");
             }
+        }
+
+        [Fact]
+        public async Task KeyTransaction_StoresAuthorizationCodeInToken() {
+            using FakeBackEnd server = new("""{"AuthorizationCode":"abc123"}""");
+            CLS_BackEndEvlevia client = ClientOf(server);
+            await Call(client, "keyTransaction");
+            Assert.Equal("abc123", client.Token);
+            server.AssertPosted("""{"keyTrans":true,"clientKey":"key"}""");
+        }
+
+        [Fact]
+        public async Task InRegisterPlatform_ReturnsIdUserAsString() {
+            using FakeBackEnd server = new("""{"TicketMessage":"registered","idUser":42}""");
+            Assert.Equal("42", await Call(ClientOf(server), "inRegisterPlatform"));
+            server.AssertPosted("""{"inRegisterPlatform":"true","clientKey":"key","clientToken":"tok","userCard":"ana","passCard":"pass","emailCard":"ana@mail.test","customCamp":"custom","keyCompany":"company"}""");
+        }
+
+        [Fact]
+        public async Task InCardPlatform_ReturnsTicketMessage() {
+            using FakeBackEnd server = new("""{"TicketMessage":"card linked"}""");
+            Assert.Equal("card linked", await Call(ClientOf(server), "inCardPlatform"));
+            server.AssertPosted("""{"inCardPlatform":"true","clientKey":"key","clientToken":"tok","idUser":"42","userCard":"ana","binCard":"4111","moyeCard":"moye","keyCompany":"company"}""");
+        }
+
+        [Fact]
+        public async Task CardMove_ReturnsTheRowsSent() {
+            using FakeBackEnd server = new("""{"TicketMessage":{"json":"[{\"Amount\":10.5,\"Description\":\"coffee\"},{\"Amount\":-2.5,\"Description\":\"refund\"}]"}}""");
+            DataTable moves = Assert.IsType<DataTable>(await Call(ClientOf(server), "cardMove"));
+            Assert.Equal(2, moves.Rows.Count);
+            Assert.Equal(10.5, moves.Rows[0]["Amount"]);
+            Assert.Equal("refund", moves.Rows[1]["Description"]);
+            server.AssertPosted("""{"cardMove":"true","clientKey":"key","clientToken":"tok","binCard":"4111","startDate":"2026-12-01","endDate":"2026-12-31"}""");
+        }
+
+        [Fact]
+        public async Task CardMove_EmptyJsonReturnsNull() {
+            using FakeBackEnd server = new("""{"TicketMessage":{"json":""}}""");
+            Assert.Null(await Call(ClientOf(server), "cardMove"));
+        }
+
+        [Fact]
+        public async Task ApplyPay_ReturnsAuthCodeAsString() {
+            using FakeBackEnd server = new("""{"Date":"2026-12-14","Auth_Code":123456}""");
+            Assert.Equal("123456", await Call(ClientOf(server), "applyPay"));
+            server.AssertPosted("""{"applyPay":"true","clientKey":"key","clientToken":"tok","binCard":"4111","Amount":"10.50","Description":"coffee"}""");
+        }
+
+        [Fact]
+        public async Task ReversePay_ReturnsAuthCodeAsString() {
+            using FakeBackEnd server = new("""{"Date":"2026-12-14","Auth_Code":654321}""");
+            Assert.Equal("654321", await Call(ClientOf(server), "reversePay"));
+            server.AssertPosted("""{"reversePay":"true","clientKey":"key","clientToken":"tok","binCard":"4111","Amount":"2.50","Description":"refund"}""");
+        }
+
+        [Fact]
+        public async Task InCardBalance_ReturnsBalance() {
+            using FakeBackEnd server = new("""{"Date":"2026-12-14","Balance":150.25}""");
+            Assert.Equal($"{150.25m}", await Call(ClientOf(server), "inCardBalance"));
+            server.AssertPosted("""{"inCardBalance":"true","clientKey":"key","clientToken":"tok","binCard":"4111"}""");
         }
 
         [Theory]
