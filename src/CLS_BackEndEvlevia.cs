@@ -160,7 +160,7 @@ namespace BackEndRennoLio {
                         JsonNode? ticketMessageJsonNode = resultJsonNode?["TicketMessage"];
                         // Only an empty string returns null; a missing "json" field reaches
                         // DeserializeObject as null and throws.
-                        return (string?)ticketMessageJsonNode?["json"] == "" ? (object?)null : JsonConvert.DeserializeObject<DataTable>((string?)ticketMessageJsonNode?["json"]!);
+                        return (string?)ticketMessageJsonNode?["json"] == "" ? null : JsonConvert.DeserializeObject<DataTable>((string?)ticketMessageJsonNode?["json"]!);
                     } else throw new Exception((string?)resultJsonNode?["ErrorMessage"]);
                 } else return null;
             } catch (Exception exception) {
